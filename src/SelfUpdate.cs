@@ -48,6 +48,9 @@ public static class SelfUpdate
         }
 
         await File.WriteAllBytesAsync(target, bytes, token);
+        // Outside Windows a new file has no execute bit, so HandOver couldn't start it; it gets the
+        // running copy's mode instead.
+        if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(target, File.GetUnixFileMode(SelfInstall.CurrentExe));
         return target;
     }
 
